@@ -37,7 +37,7 @@ public class ExportTests
         }
     }
 
-    private Action<Form> Save(string fileName)
+    private static Action<Form> Save(string fileName)
     {
         return dlg =>
         {
@@ -82,7 +82,7 @@ public class ExportTests
     {
         File.WriteAllText(m_File, "held");
         using (new FileStream(m_File, FileMode.Open, FileAccess.Read, FileShare.None))
-            Export(Save(m_File), Answer(DialogResult.OK), Answer(DialogResult.OK));
+            Export(Save(m_File), Answer(DialogResult.OK), Answer(DialogResult.OK)); // replace prompt, FileIsOpen
         Assert.Equal("held", File.ReadAllText(m_File));
         File.Delete(m_File);
     }
