@@ -66,10 +66,9 @@ namespace exnExport
         /// <returns></returns>
         private double GetQnt(List<Qnt> qnts, Guid Id)
         {
-            // Returns the quantity of the first entry with that Id, or 0 when no entry matches.
-            // This covers unlicensed modules, whose lists stay empty.
-            var qnt = qnts.Where(q => q.Id == Id).FirstOrDefault();
-            return qnt == null ? 0 : qnt.Quantity;
+            // Returns the sum of the quantities of the entries with that Id, or 0 when no entry
+            // matches. This covers unlicensed modules, whose lists stay empty.
+            return qnts.Where(q => q.Id == Id).Sum(q => q.Quantity);
         }
 
         private int SetNumFormat(ExcelFile Xls, short precision)
@@ -140,7 +139,7 @@ namespace exnExport
                             xls.SetCellValue(row, col++, item.ValRebars);
                         if (LicenseController.LicCtrl.ModuleIsAvailable(lncModules._3DModel))
                             xls.SetCellValue(row, col++, item.ValIfc);
-                        if (addTotal) xls.SetCellValue(row, col++, new TFormula(string.Format(frmtTotal, row), rsltNmbrFmt));
+                        if (addTotal) xls.SetCellValue(row, col++, new TFormula(string.Format(frmtTotal, row)), rsltNmbrFmt);
                         xls.SetCellValue(row, col++, item.Price);
                         xls.SetCellValue(row, col, new TFormula(string.Format(frmt, row), 2), rsltNmbrFmt);
                     }
@@ -241,7 +240,7 @@ namespace exnExport
         }
     }
     /// <summary>
-    /// One quantity per WBS item Id, taken from a single model source.
+    /// A quantity of a WBS item Id, taken from a single model source.
     /// </summary>
     public class Qnt
     {

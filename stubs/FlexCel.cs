@@ -15,7 +15,7 @@ namespace FlexCel.Core
         public string Text;
 
         // The result is only a cached value; the formula text is what is written.
-        public TFormula(string text, object result)
+        public TFormula(string text, object result = null)
         {
             Text = text;
         }
