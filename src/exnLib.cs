@@ -33,10 +33,10 @@ namespace exnLib
         // Value lists of the query's filter columns, in order; a null list filters nothing.
         public List<string>[] Filters;
 
-        public LoadPrms(string qryId, List<string> prms1, List<int> prms2, List<string> prms3 = null)
+        public LoadPrms(string qryId, List<string> types, List<int> responses, List<string> msrmntTypes = null)
         {
             QryId = qryId;
-            Filters = new[] { prms1, prms2?.Select(i => i.ToString()).ToList(), prms3 };
+            Filters = new[] { types, responses?.Select(i => i.ToString()).ToList(), msrmntTypes };
         }
     }
 
