@@ -42,7 +42,7 @@ public class ExportTests
         return dlg =>
         {
             Controls(dlg).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
-            dlg.BeginInvoke((Action)(() => ((Button)dlg.AcceptButton).PerformClick()));
+            dlg.BeginInvoke((Action)(() => dlg.AcceptButton.PerformClick()));
         };
     }
 
